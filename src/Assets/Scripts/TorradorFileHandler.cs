@@ -1,4 +1,6 @@
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using UnityEngine;
 using System;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -7,7 +9,52 @@ using System.Text;
 public static class TorradorFileHandler {
     private static string version1PathSuffix = ".v1Sessions";
     
-    public static bool UnzipTemporaryFile(string sourcefile) {
+    /// <summary>
+    /// "2" for an archive holding a .mmmcore or .mmmfinal, "1" for an old archive without, "0" for no archive
+    /// </summary>
+    public static string GetFileMajorVersion(string path) {
+        try {
+            using(ZipArchive archive = ZipFile.OpenRead(path)) {
+                return archive.Entries.Any(entry => IsSessionDescription(entry.FullName)) ? "2" : "1";
+            }
+        }
+        catch(Exception e) {
+            Debug.Log("Not a session archive: " + path + " (" + e.Message + ")");
+            return "0";
+        }
+    }
+
+    /// <summary>
+    /// writes newFile with data as its .mmmcore and the media (all other entries) of oldFile
+    /// </summary>
+    public static bool WriteNewFileWithDataAndMediaFrom(Session data, string oldFile, string newFile) {
+        try {
+            using(ZipArchive oldArchive = ZipFile.OpenRead(oldFile))
+            using(ZipArchive newArchive = new ZipArchive(File.Create(newFile), ZipArchiveMode.Create)) {
+                using(Stream core = newArchive.CreateEntry(Path.GetFileNameWithoutExtension(newFile) + ".mmmcore").Open()) {
+                    new BinaryFormatter().Serialize(core, data);
+                }
+                foreach(var entry in oldArchive.Entries.Where(e => !IsSessionDescription(e.FullName))) {
+                    using(Stream source = entry.Open())
+                    using(Stream target = newArchive.CreateEntry(entry.FullName).Open()) {
+                        source.CopyTo(target);
+                    }
+                }
+            }
+            return true;
+        }
+        catch(Exception e) {
+            Debug.LogError("Writing " + newFile + " failed: " + e.Message);
+            return false;
+        }
+    }
+
+    private static bool IsSessionDescription(string entryName) {
+        string ext = Path.GetExtension(entryName);
+        return ".mmmcore".Equals(ext) || ".mmmfinal".Equals(ext);
+    }
+
+    public static bool UnzipTemporaryFile(string sourcefile, bool version1 = false) {
         string folderpath = Application.persistentDataPath + "/" + version1PathSuffix;
         if(!Directory.Exists(folderpath)) {
             Directory.CreateDirectory(folderpath);
@@ -19,7 +66,7 @@ public static class TorradorFileHandler {
         if(unzipstatus != 1) {
             return false;
         }
-        return HandleNewFinalizedSessions();
+        return version1 || HandleNewFinalizedSessions(); // an old file has no finalized parts
     }
 
     private static bool HandleNewFinalizedSessions() {

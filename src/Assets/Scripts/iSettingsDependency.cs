@@ -1,0 +1,4 @@
+public interface iSettingsDependency
+{
+    void ReloadPlayerSettings();
+}

@@ -1,0 +1,7 @@
+public interface iVrGui
+{
+    void Activate();
+    void OnGazeEnter();
+    void OnGazeLeft();
+    bool IsGazeActivatable();
+}
