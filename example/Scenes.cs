@@ -313,7 +313,6 @@ public static class Scenes
         session.PictureSubliminalManager = Add<PictureSubliminalManager>("Picture Subliminals", null);
         session.PictureSubliminalManager.SublimPicPrefab = Host.NewPrefab("Picture Subliminal", typeof(MeshRenderer), typeof(PictureSubliminal));
         session.PictureSubliminalManager.OverrideForHardcoded = builtIn;
-        session.PictureSubliminalManager.gameObject.SetActive(builtIn);
 
         session.MindSyncManager = Add<BrainSyncDown>("Mind Sync", effects.transform);
         session.MindSyncManager.Sinus = Obj("Binaural Beats", session.MindSyncManager.transform, typeof(AudioSource), typeof(Sinus)).GetComponent<Sinus>();

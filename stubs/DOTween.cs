@@ -73,7 +73,8 @@ namespace DG.Tweening
         {
             if (updater == null)
             {
-                tweens.Clear();
+                tweens.Clear(); // a fresh start of the player (Host.Reset)
+                defaultEaseType = Ease.OutQuad;
                 updater = new GameObject("[DOTween]");
                 updater.AddComponent<DOTweenComponent>();
                 UnityEngine.Object.DontDestroyOnLoad(updater);

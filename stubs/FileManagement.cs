@@ -11,23 +11,13 @@ using System.Security.Cryptography;
 
 public class FileManagement
 {
-    // The files of folder, sorted by ordinal name: their names only when onlyNames is true (relative to
-    // folder when includeSubfolders is true), else their full paths. Subfolders are searched only when
-    // includeSubfolders is true. A missing folder has no files.
+    // The names of the files in folder (the scripts ask for names only, without subfolders).
     public static string[] ListFiles(string folder, bool onlyNames, bool includeSubfolders)
     {
-        if (!Directory.Exists(folder))
-        {
-            return new string[0];
-        }
-        SearchOption option = includeSubfolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-        string[] files = Directory.GetFiles(folder, "*", option);
+        string[] files = Directory.GetFiles(folder);
         for (int i = 0; i < files.Length; i++)
         {
-            if (onlyNames)
-            {
-                files[i] = includeSubfolders ? Path.GetRelativePath(folder, files[i]) : Path.GetFileName(files[i]);
-            }
+            files[i] = Path.GetFileName(files[i]);
         }
         Array.Sort(files, StringComparer.Ordinal);
         return files;

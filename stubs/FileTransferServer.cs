@@ -1,7 +1,8 @@
 // Stands in for the "File Transfer Server" Asset Store plug-in: finds senders (stubs/TransferPeer), downloads a file.
 // UDP "TORRADOR?" to ip:Port, a peer answers "TORRADOR <tcpPort>"; TCP to it: the client sends the name and "\n", the
 // peer answers an 8-byte little-endian length and the bytes. Read in Update, one 64 KiB chunk a frame, never finished
-// before the second Update after RequestFile.
+// before the second Update after RequestFile. A frame takes real time: while a search has no answer yet or a transfer
+// has no data waiting, Update waits for the network up to the frame's time step.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -71,6 +72,8 @@ public class FileTransferServer : MonoBehaviour
 
     private void Update()
     {
+        Socket awaited = tcp != null ? tcp : servers.Count == 0 ? udp : null;
+        awaited?.Poll((int)(Time.deltaTime * 1000000), SelectMode.SelectRead);
         while (udp != null && udp.Available > 0)
         {
             EndPoint from = new IPEndPoint(IPAddress.Any, 0);

@@ -1,9 +1,10 @@
 // Stands in for the "Runtime AudioClip Loader" plug-in (Asset Store), of which the scripts call
-// Manager.Load. It decodes the whole file into an AudioClip: .wav by hand (RIFF chunks; PCM 8/16/24/32-bit
-// and IEEE float 32), .ogg with NVorbis, .mp3 with NLayer. The format is chosen by the file's extension.
+// Manager.Load. It decodes the whole file into an AudioClip, by its extension: .wav by hand (PCM 8/16/24/32-bit
+// and IEEE float 32), .ogg with NVorbis, .mp3 with NLayer.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using NLayer;
 using NVorbis;
 using UnityEngine;
@@ -12,135 +13,79 @@ namespace RuntimeAudioClipLoader
 {
     public static class Manager
     {
-        private static readonly Dictionary<string, AudioClip> cache = new Dictionary<string, AudioClip>();
-
-        // Loads filePath into a new clip named after the file (without extension). With useCache a
-        // file already loaded gives back the same clip. The file is always decoded whole, at once:
-        // doStream and loadInBackground change nothing here.
-        // Throws FileNotFoundException, NotSupportedException (unknown extension) or
-        // InvalidDataException (a file the decoder cannot read).
+        // The file is decoded whole, at once: doStream, loadInBackground and useCache change nothing here.
         public static AudioClip Load(string filePath, bool doStream, bool loadInBackground, bool useCache)
         {
-            string fullPath = Path.GetFullPath(filePath);
-            AudioClip clip;
-            if (useCache && cache.TryGetValue(fullPath, out clip) && clip != null)
-            {
-                return clip;
-            }
-            if (!File.Exists(fullPath))
-            {
-                throw new FileNotFoundException("Audio file not found: " + filePath, filePath);
-            }
-
+            int channels, frequency;
             float[] samples;
-            int channels;
-            int frequency;
-            string extension = Path.GetExtension(fullPath).ToLowerInvariant();
-            if (extension == ".wav")
+            switch (Path.GetExtension(filePath).ToLowerInvariant())
             {
-                samples = DecodeWav(File.ReadAllBytes(fullPath), out channels, out frequency);
+                case ".wav":
+                    samples = DecodeWav(File.ReadAllBytes(filePath), out channels, out frequency);
+                    break;
+                case ".ogg":
+                    using (VorbisReader ogg = new VorbisReader(filePath))
+                    {
+                        channels = ogg.Channels;
+                        frequency = ogg.SampleRate;
+                        samples = ReadAll(ogg.ReadSamples);
+                    }
+                    break;
+                case ".mp3":
+                    using (MpegFile mp3 = new MpegFile(filePath))
+                    {
+                        channels = mp3.Channels;
+                        frequency = mp3.SampleRate;
+                        samples = ReadAll(mp3.ReadSamples);
+                    }
+                    break;
+                default:
+                    throw new NotSupportedException("Unsupported audio format: " + filePath);
             }
-            else if (extension == ".ogg")
-            {
-                samples = DecodeOgg(fullPath, out channels, out frequency);
-            }
-            else if (extension == ".mp3")
-            {
-                samples = DecodeMp3(fullPath, out channels, out frequency);
-            }
-            else
-            {
-                throw new NotSupportedException("Unsupported audio format: " + filePath);
-            }
-            if (channels < 1 || frequency < 1)
-            {
-                throw new InvalidDataException("No audio in " + filePath);
-            }
-
-            clip = AudioClip.Create(Path.GetFileNameWithoutExtension(fullPath), samples.Length / channels, channels, frequency, false);
+            AudioClip clip = AudioClip.Create(Path.GetFileNameWithoutExtension(filePath), samples.Length / channels, channels, frequency, false);
             clip.SetData(samples, 0);
-            if (useCache)
-            {
-                cache[fullPath] = clip;
-            }
             return clip;
         }
 
-        // Interleaved samples in -1..1 from a RIFF/WAVE file.
-        private static float[] DecodeWav(byte[] bytes, out int channels, out int frequency)
+        // Interleaved samples in -1..1 from the fmt and data chunks of a RIFF/WAVE file.
+        static float[] DecodeWav(byte[] bytes, out int channels, out int frequency)
         {
-            if (bytes.Length < 12 || ReadTag(bytes, 0) != "RIFF" || ReadTag(bytes, 8) != "WAVE")
+            if (Encoding.ASCII.GetString(bytes, 0, 4) != "RIFF" || Encoding.ASCII.GetString(bytes, 8, 4) != "WAVE")
             {
                 throw new InvalidDataException("Not a RIFF/WAVE file.");
             }
-            int format = -1;
-            int blockAlign = 0;
-            int bits = 0;
-            channels = 0;
-            frequency = 0;
-            int dataStart = -1;
-            int dataLength = 0;
-
-            int pos = 12;
-            while (pos + 8 <= bytes.Length)
+            int format = 0, bits = 0, data = 0, length = 0;
+            channels = frequency = 0;
+            for (int pos = 12; pos + 8 <= bytes.Length; pos += 8 + length + (length & 1))
             {
-                string id = ReadTag(bytes, pos);
-                long size = BitConverter.ToUInt32(bytes, pos + 4);
-                int body = pos + 8;
-                int available = (int)Math.Min(size, bytes.Length - body);
+                string id = Encoding.ASCII.GetString(bytes, pos, 4);
+                length = (int)Math.Min(BitConverter.ToUInt32(bytes, pos + 4), (uint)(bytes.Length - pos - 8));
                 if (id == "fmt ")
                 {
-                    if (available < 16)
+                    format = BitConverter.ToUInt16(bytes, pos + 8);
+                    channels = BitConverter.ToUInt16(bytes, pos + 10);
+                    frequency = BitConverter.ToInt32(bytes, pos + 12);
+                    bits = BitConverter.ToUInt16(bytes, pos + 22);
+                    if (format == 0xFFFE)
                     {
-                        throw new InvalidDataException("WAVE fmt chunk too short.");
-                    }
-                    format = BitConverter.ToUInt16(bytes, body);
-                    channels = BitConverter.ToUInt16(bytes, body + 2);
-                    frequency = BitConverter.ToInt32(bytes, body + 4);
-                    blockAlign = BitConverter.ToUInt16(bytes, body + 12);
-                    bits = BitConverter.ToUInt16(bytes, body + 14);
-                    if (format == 0xFFFE && available >= 26)
-                    {
-                        // WAVE_FORMAT_EXTENSIBLE: the real format is the start of the sub-format GUID.
-                        format = BitConverter.ToUInt16(bytes, body + 24);
+                        format = BitConverter.ToUInt16(bytes, pos + 32); // WAVE_FORMAT_EXTENSIBLE: the sub-format
                     }
                 }
                 else if (id == "data")
                 {
-                    dataStart = body;
-                    dataLength = available;
-                }
-                long next = body + size + (size & 1);
-                if (next > bytes.Length)
-                {
+                    data = pos + 8;
                     break;
                 }
-                pos = (int)next;
             }
-
-            if (format < 0 || dataStart < 0)
+            int width = bits / 8;
+            if (data == 0 || channels < 1 || !(format == 1 && width >= 1 && width <= 4 || format == 3 && width == 4))
             {
-                throw new InvalidDataException("WAVE file without fmt or data chunk.");
+                throw new InvalidDataException("Unsupported WAVE file.");
             }
-            if (channels < 1 || bits < 1)
+            float[] samples = new float[length / width / channels * channels];
+            for (int i = 0, p = data; i < samples.Length; i++, p += width)
             {
-                throw new InvalidDataException("WAVE file with no channels or sample size.");
-            }
-            // Each sample sits in a container of blockAlign / channels bytes (at least bits / 8).
-            int width = Math.Max((bits + 7) / 8, blockAlign / channels);
-            bool pcm = format == 1 && width >= 1 && width <= 4;
-            bool ieee = format == 3 && width == 4;
-            if (!pcm && !ieee)
-            {
-                throw new InvalidDataException("Unsupported WAVE encoding: format " + format + ", " + bits + " bits.");
-            }
-
-            int frames = dataLength / (width * channels);
-            float[] samples = new float[frames * channels];
-            int p = dataStart;
-            for (int i = 0; i < samples.Length; i++, p += width)
-            {
-                if (ieee)
+                if (format == 3)
                 {
                     samples[i] = BitConverter.ToSingle(bytes, p);
                 }
@@ -150,11 +95,10 @@ namespace RuntimeAudioClipLoader
                 }
                 else
                 {
-                    // Little-endian signed integer, read as the top bytes of an int.
                     int value = 0;
                     for (int b = 0; b < width; b++)
                     {
-                        value |= bytes[p + b] << (8 * (4 - width + b));
+                        value |= bytes[p + b] << (8 * (4 - width + b)); // the top bytes of an int
                     }
                     samples[i] = value / 2147483648f;
                 }
@@ -162,68 +106,15 @@ namespace RuntimeAudioClipLoader
             return samples;
         }
 
-        private static string ReadTag(byte[] bytes, int offset)
+        static float[] ReadAll(Func<float[], int, int, int> read)
         {
-            return System.Text.Encoding.ASCII.GetString(bytes, offset, 4);
-        }
-
-        private static float[] DecodeOgg(string path, out int channels, out int frequency)
-        {
-            try
+            List<float> all = new List<float>();
+            float[] buffer = new float[16384];
+            for (int count; (count = read(buffer, 0, buffer.Length)) > 0;)
             {
-                using (VorbisReader reader = new VorbisReader(path))
-                {
-                    channels = reader.Channels;
-                    frequency = reader.SampleRate;
-                    long expected = reader.TotalSamples * channels;
-                    return ReadAll((buffer, offset, count) => reader.ReadSamples(buffer, offset, count), channels, expected);
-                }
+                all.AddRange(new ArraySegment<float>(buffer, 0, count));
             }
-            catch (ArgumentException e)
-            {
-                throw new InvalidDataException("Not a readable Ogg Vorbis file.", e);
-            }
-        }
-
-        private static float[] DecodeMp3(string path, out int channels, out int frequency)
-        {
-            using (MpegFile reader = new MpegFile(path))
-            {
-                channels = reader.Channels;
-                frequency = reader.SampleRate;
-                long expected = reader.Length / sizeof(float);
-                return ReadAll((buffer, offset, count) => reader.ReadSamples(buffer, offset, count), channels, expected);
-            }
-        }
-
-        // Reads interleaved samples, whole frames at a time, until the reader gives nothing more;
-        // expected (the length the decoder announces, may be wrong) sizes the buffer first.
-        private static float[] ReadAll(Func<float[], int, int, int> read, int channels, long expected)
-        {
-            if (channels < 1)
-            {
-                throw new InvalidDataException("The decoder found no audio channels.");
-            }
-            float[] all = new float[Math.Clamp(expected, 4096, int.MaxValue / 2)];
-            int length = 0;
-            while (true)
-            {
-                int room = Math.Min(all.Length - length, 65536);
-                room -= room % channels;
-                if (room == 0)
-                {
-                    Array.Resize(ref all, all.Length * 2);
-                    continue;
-                }
-                int count = read(all, length, room);
-                if (count <= 0)
-                {
-                    break;
-                }
-                length += count;
-            }
-            Array.Resize(ref all, length);
-            return all;
+            return all.ToArray();
         }
     }
 }

@@ -18,7 +18,7 @@ namespace UnityEngine
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         internal static List<Object> toDestroy = new List<Object>();
         internal static SceneData building;
-        static float fixedTimeLeft;
+        internal static float fixedTimeLeft;
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         internal static SceneData SceneForNewObject()

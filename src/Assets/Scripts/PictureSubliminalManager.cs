@@ -144,6 +144,8 @@ public class PictureSubliminalManager : MonoBehaviour {
     {
         var randomIndex = UnityEngine.Random.Range(0,textures.Count - 1);
         SublimPics[currentSublimIndex].transform.localPosition = NewRandomSubliminalPosition();
+        SublimPics[currentSublimIndex].minScale = minScale;
+        SublimPics[currentSublimIndex].maxScale = maxScale;
         SublimPics[currentSublimIndex].SetTexture(textures[UnityEngine.Random.Range(0, textures.Count)]);
 
         if (XRDevice.isPresent)
@@ -171,8 +173,6 @@ public class PictureSubliminalManager : MonoBehaviour {
         SublimPics[currentSublimIndex].MaxAlpha = MaxAlpha;
         SublimPics[currentSublimIndex].StayTime = stayTime;
 
-        SublimPics[currentSublimIndex].minScale = minScale;
-        SublimPics[currentSublimIndex].maxScale = maxScale;
         SublimPics[currentSublimIndex].Appear();
         currentSublimIndex++;
         if (currentSublimIndex >= SublimPicsToSpawn)

@@ -21,6 +21,6 @@ public class QuitSessionOnAnyInput : MonoBehaviour {
     }
 
     void QuitSession() {
-        SceneManager.LoadScene("hub");
+        TorradorSceneManager.GetInstance().TransitionTo("hub");
     }
 }

@@ -57,10 +57,10 @@ public class Sinus : MonoBehaviour
             
             if (phaseLeft > 2 * Math.PI)
             {
-                phaseLeft = 0;
+                phaseLeft -= 2 * Math.PI;
             }
             if (phaseRight > 2 *Math.PI) {
-                phaseRight = 0;
+                phaseRight -= 2 * Math.PI;
             }
         }
     }

@@ -430,9 +430,10 @@ public class TorradorVrManager : MonoBehaviour
 		Debug.Log("SetLeftControllerUsed: " + newValue);
 		usingLeftController = newValue;
 
-		LeftRemote.SetActive(usingLeftController && controllersShouldBeVisible);
-
+		// first: the pointer may be a child of the remote, and a hidden pointer is not found
 		UpdateGazeOrigin();
+
+		LeftRemote.SetActive(usingLeftController && controllersShouldBeVisible);
 	}
 
 
@@ -441,9 +442,10 @@ public class TorradorVrManager : MonoBehaviour
 		Debug.Log("SetRightControllerUsed: " + newValue);
 		usingRightController = newValue;
 
-		RightRemote.SetActive(usingRightController && controllersShouldBeVisible);
-
+		// first: the pointer may be a child of the remote, and a hidden pointer is not found
 		UpdateGazeOrigin();
+
+		RightRemote.SetActive(usingRightController && controllersShouldBeVisible);
 	}
 
 	private float CalcFps()
