@@ -92,18 +92,23 @@ public static class Program
     {
         RectTransform target = UnityEngine.Object.FindObjectsOfType<RectTransform>().FirstOrDefault(rt =>
             rt.GetComponent<iVrGui>() != null && (rt.name == name || rt.GetComponentInChildren<TMP_Text>()?.text == name));
-        CurvedUIRaycaster canvas = target?.GetComponentInParent<CurvedUIRaycaster>();
-        if (canvas == null)
+        if (target?.GetComponentInParent<CurvedUIRaycaster>() == null)
         {
             Console.WriteLine("nothing to click: " + name);
             return;
         }
-        Vector3 local = canvas.transform.InverseTransformPoint(target.position);
-        Host.MousePosition = new Vector3(local.x + Screen.width / 2f, local.y + Screen.height / 2f, 0);
+        Point(target);
         Run(FrameTime);
         Host.Button("Fire1", true);
         Run(FrameTime);
         Host.Button("Fire1", false);
         Run(0.3f);
+    }
+
+    // The mouse over a UI object: screen pixels map onto its canvas, the screen's centre at the canvas origin.
+    public static void Point(Transform target)
+    {
+        Vector3 local = target.GetComponentInParent<CurvedUIRaycaster>().transform.InverseTransformPoint(target.position);
+        Host.MousePosition = new Vector3(local.x + Screen.width / 2f, local.y + Screen.height / 2f, 0);
     }
 }

@@ -22,9 +22,7 @@ public class HubTests : EngineTest
     // The mouse over a hub object, as Program's click does.
     static void Point(string name)
     {
-        Transform target = Named(name).transform;
-        Vector3 p = target.GetComponentInParent<CurvedUIRaycaster>().transform.InverseTransformPoint(target.position);
-        Host.MousePosition = new Vector3(p.x + Screen.width / 2f, p.y + Screen.height / 2f, 0);
+        Program.Point(Named(name).transform);
     }
 
     static void Fire()
