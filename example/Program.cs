@@ -61,7 +61,7 @@ public static class Program
                     Console.WriteLine("no file chooser is open");
                     break;
                 }
-                chooser.callbackYes(Path.GetFullPath(argument));
+                Host.Raise(chooser.callbackYes, Path.GetFullPath(argument));
                 Run(FrameTime);
                 break;
             case "magnet":
@@ -87,7 +87,8 @@ public static class Program
         }
     }
 
-    // The mouse goes over the button (by its name or its text), then its button is pressed and released.
+    // The mouse goes over the button (by its name or its text), its button is pressed and released, then it
+    // moves to the screen's corner, off the buttons.
     static void Click(string name)
     {
         RectTransform target = UnityEngine.Object.FindObjectsOfType<RectTransform>().FirstOrDefault(rt =>
@@ -102,7 +103,9 @@ public static class Program
         Host.Button("Fire1", true);
         Run(FrameTime);
         Host.Button("Fire1", false);
-        Run(0.3f);
+        Run(FrameTime);
+        Host.MousePosition = Vector3.zero; // the hand moves away: nothing is gazed under the resting mouse
+        Run(0.25f);
     }
 
     // The mouse over a UI object: screen pixels map onto its canvas, the screen's centre at the canvas origin.

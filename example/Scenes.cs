@@ -324,6 +324,7 @@ public static class Scenes
         canvas.AddComponent<CanvasGroup>().alpha = 0;
         menu.MenuGameObject = canvas;
         Button("Close", canvas.transform, 150, Call(menu, "CloseMenu"));
+        Button("Next Spiral", canvas.transform, 220, Call(spirals, "NextSpiral"));
         Host.SetField(menu, "LockSpiralToHeadToggle", Toggle("Lock Effects", canvas.transform, 80, Call(menu, "UpdateLock")));
         Host.SetField(menu, "RealignButton", Button("Realign", canvas.transform, 10, Call(menu, "StartRealign")));
         Button("Quit Session", canvas.transform, -60, Call(menu, "OnClickQuit"));

@@ -11,11 +11,7 @@ public class CardboardMagnetSensor : MonoBehaviour
     // Called by the host: the user pulled the magnet trigger.
     public static void Trigger()
     {
-        Action handlers = OnCardboardTrigger;
-        if (handlers != null)
-        {
-            handlers();
-        }
+        Host.Raise(OnCardboardTrigger);
     }
 
     // Host.Reset: a fresh start of the player forgets the subscribers.

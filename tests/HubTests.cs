@@ -67,6 +67,8 @@ public class HubTests : EngineTest
         Assert.Equal(0, PlayerPrefs.GetInt(prefs[2], -1));
         Do("click Save and Back");
         Assert.Equal(1, PlayerPrefs.GetInt(prefs[2], -1));
+        Run(3);
+        Assert.False(Host.QuitRequested);
 
         Host.Reset();
         Program.Start();
@@ -127,7 +129,6 @@ public class HubTests : EngineTest
         Staredown gazer = Find<Staredown>();
         Host.SetField(gazer, "useExperimentalKeyboardControl", true);
         Do("click Library");
-        Host.MousePosition = Vector3.zero;
         Run(0.5f);
         ScrollRect scroll = Named("Scroll View").GetComponent<ScrollRect>();
         List<string> seen = new List<string>();

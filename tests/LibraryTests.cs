@@ -149,6 +149,13 @@ public class LibraryTests : EngineTest
         Assert.Equal("Status: Done. Session added successfully", Text(Named("ImportMenuRoot").transform, "Status"));
         Assert.Equal(new[] { "secret.mmmcore" }, Directory.GetFiles(Sessions).Select(Path.GetFileName));
         Assert.True(File.Exists(Path.Combine(Sessions, "secret", "sublimpics", "a.png")));
+
+        Do("click Back from Import");
+        Do("click Import");
+        File.WriteAllBytes(file, SessionFiles.Finalized(SessionFiles.New("Secret"), "other", new byte[32])); // not made with its key
+        Do("choose " + file);
+        Assert.IsType<System.Security.Cryptography.CryptographicException>(Assert.Single(Host.Errors));
+        Host.Errors.Clear();
         Do("click Back from Import");
         Do("click Library");
         Run(0.5f);

@@ -318,6 +318,10 @@ public class PlaybackTests : EngineTest
         Run(0.5f);
         Assert.Equal(1, menu.GetComponent<CanvasGroup>().alpha);
         Assert.NotNull(Find<Staredown>());
+        Do("click Next Spiral");
+        Run(0.3f);
+        Assert.True(Named("Retro").activeSelf);
+        Assert.False(Named("Tunnel").activeSelf);
         Do("click Lock Effects");
         Assert.False(locked.IsOn);
         Assert.True(Named("Realign").activeSelf);

@@ -117,13 +117,14 @@ public static class SessionFiles
         return zip.ToArray();
     }
 
-    // A finalized session: <name>.mmmfinal and <name>.mmmmm, the archive encrypted the way the FileManagement stand-in decrypts.
-    public static byte[] Finalized(Session session, string name)
+    // A finalized session: <name>.mmmfinal and <name>.mmmmm, the archive encrypted the way the FileManagement stand-in decrypts
+    // (or the given encrypted bytes).
+    public static byte[] Finalized(Session session, string name, byte[] encrypted = null)
     {
         byte[] iv = new byte[16];
         Aes aes = Aes.Create();
         aes.Key = SHA256.HashData(Encoding.UTF32.GetBytes(session.Name + "KEY_SUFFIX_PLACEHOLDER"));
-        byte[] encrypted = iv.Concat(aes.EncryptCbc(Archive(session, name), iv, PaddingMode.PKCS7)).ToArray();
+        encrypted ??= iv.Concat(aes.EncryptCbc(Archive(session, name), iv, PaddingMode.PKCS7)).ToArray();
         MemoryStream zip = new MemoryStream();
         using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
         {

@@ -171,7 +171,7 @@ namespace UnityEngine.SceneManagement
             {
                 Engine.WakeHierarchy(root);
             }
-            sceneLoaded?.Invoke(new Scene(scene), mode);
+            Host.Raise(sceneLoaded, new Scene(scene), mode);
         }
 
         internal static void Unload(SceneData scene)
@@ -186,7 +186,7 @@ namespace UnityEngine.SceneManagement
             {
                 active = loaded.FirstOrDefault(s => s != dontDestroyOnLoad);
             }
-            sceneUnloaded?.Invoke(new Scene(scene));
+            Host.Raise(sceneUnloaded, new Scene(scene));
         }
     }
 }
