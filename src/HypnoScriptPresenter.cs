@@ -155,6 +155,7 @@ public class HypnoScriptPresenter : MonoBehaviour
         if (HypnoText == null)
         {
             Debug.LogError("HypnoText not set to an valid object!");
+            return;
         }
 
         HypnoText.transform.SetParent(EffectRoot.transform);
@@ -197,7 +198,8 @@ public class HypnoScriptPresenter : MonoBehaviour
             ParseScriptLinesAlt(ScriptLines);
         else
         {
-            InitWithTextScript(newScriptLines);
+            if (!InitWithTextScript(newScriptLines))
+                Debug.LogError("newScriptLines is not a valid script!");
 
         }
     }
@@ -396,6 +398,9 @@ public class HypnoScriptPresenter : MonoBehaviour
 
             parsedLines.Add(new ScriptLineAlt(lineStartTime, lineStayTime, lineText));
         }
+
+        if (parsedLines.Count == 0)
+            return false;
 
         ParseScriptLinesAlt(parsedLines.ToArray());
         return true;

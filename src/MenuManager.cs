@@ -83,6 +83,11 @@ public class MenuManager : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        CardboardMagnetSensor.OnCardboardTrigger -= OnCardBoardTrigger;
+    }
+
     private void OnCardBoardTrigger()
     {
         if (!isMenuOpen)
@@ -174,7 +179,7 @@ public class MenuManager : MonoBehaviour
     {
         if (menuFadingCanvasGroup == null)
         {
-            menuFadingCanvasGroup = MenuGameObject.GetComponentInChildren<CanvasGroup>();
+            menuFadingCanvasGroup = MenuGameObject.GetComponentInChildren<CanvasGroup>(true);
         }
 
         return menuFadingCanvasGroup;

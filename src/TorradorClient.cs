@@ -128,7 +128,7 @@ public class TorradorClient : MonoBehaviour
                 string currentFile = fileTransferServer.GetCurrentFile();
                 float progress = fileTransferServer.GetCurrentPartialProgress();
                 Debug.Log("downloading file: " + progress);
-                if (progress > 99)
+                if (progress > 0.99f)
                 {
                     UpdateTransmissionStatus("Trying to download session ....");
                 }

@@ -1,5 +1,5 @@
 // Stands in for DOTween (DG.Tweening), the tweening plug-in: To (float, Color), ToAlpha, OnComplete,
-// SetDelay, defaultEaseType. Tweens advance with the frames through a hidden updater object, as DOTween's
+// SetDelay, Kill, defaultEaseType. Tweens advance with the frames through a hidden updater object, as DOTween's
 // own; each takes its start value when its delay is over.
 using System;
 using System.Collections.Generic;
@@ -32,6 +32,12 @@ namespace DG.Tweening
         {
             onComplete = action;
             return this;
+        }
+
+        // Stops the tween where it is, without its OnComplete.
+        public void Kill()
+        {
+            DOTween.tweens.Remove(this);
         }
 
         public Tween SetDelay(float delay)
@@ -67,7 +73,7 @@ namespace DG.Tweening
     {
         public static Ease defaultEaseType = Ease.OutQuad;
         static GameObject updater;
-        static readonly List<Tween> tweens = new List<Tween>();
+        internal static readonly List<Tween> tweens = new List<Tween>();
 
         public static void Init()
         {

@@ -213,6 +213,7 @@ public class PlaybackTests : EngineTest
     [Fact]
     public void BrainSyncBeatGoesDownAndSplitsTheTones()
     {
+        AudioSettings.outputSampleRate = 44100; // the tones follow the device's rate
         BrainSyncDown sync = Play(Calm()).MindSyncManager;
         Assert.False(sync.Sinus.gameObject.activeSelf);
         Run(4.5f);
@@ -228,18 +229,24 @@ public class PlaybackTests : EngineTest
         Assert.InRange(sync.Sinus.BinauralFrequency, 7.5, 8);
         Assert.True(low < 0.05f && high > 0.45f && high <= 0.5f);
 
-        float[] data = new float[48000 * 2];
+        float[] data = new float[44100 * 2];
         var filter = typeof(Sinus).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         sync.Sinus.BinauralFrequency = 10;
         filter.Invoke(sync.Sinus, new object[] { data, 2 });
-        Func<int, int> rises = c => Enumerable.Range(1, 47999).Count(i => data[2 * i - 2 + c] < 0 && data[2 * i + c] >= 0);
-        Assert.InRange(rises(0), 434, 436);
-        Assert.InRange(rises(1), 444, 446);
-        Func<float> quietest = () => Enumerable.Range(0, 1000).Min(b => Enumerable.Range(0, 96).Max(i => Math.Abs(data[b * 96 + i])));
+        Func<int, int, int> rises = (c, n) => Enumerable.Range(1, 44099).Count(i => data[n * i - n + c] < 0 && data[n * i + c] >= 0);
+        Assert.InRange(rises(0, 2), 434, 436);
+        Assert.InRange(rises(1, 2), 444, 446);
+        Func<float> quietest = () => Enumerable.Range(0, 900).Min(b => Enumerable.Range(0, 96).Max(i => Math.Abs(data[b * 96 + i])));
         Assert.True(quietest() > 0.04f);
         sync.Sinus.useIsochronics = true;
         filter.Invoke(sync.Sinus, new object[] { data, 2 });
         Assert.True(quietest() < 0.01f);
+
+        // a mono output gets the left tone
+        sync.Sinus.useIsochronics = false;
+        data = new float[44100];
+        filter.Invoke(sync.Sinus, new object[] { data, 1 });
+        Assert.InRange(rises(0, 1), 434, 436);
     }
 
     [Fact]
@@ -416,5 +423,12 @@ public class PlaybackTests : EngineTest
         Run(2);
         Assert.True(Loaded("hub") && Loaded("main"));
         Assert.False(Loaded("SessionPlayer"));
+
+        // the shortcuts went with their scene: the next session's magnet opens its menu
+        Play("Calm");
+        Do("magnet");
+        Run(1);
+        Assert.True(Loaded("SessionPlayer"));
+        Assert.True(Named("Menu").activeSelf);
     }
 }

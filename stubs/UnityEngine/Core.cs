@@ -125,8 +125,15 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }
         public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
 
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+
+        // As Unity's: without includeInactive, only components of active objects (this one too).
+        public T GetComponentInChildren<T>(bool includeInactive)
         {
+            if (!includeInactive && !activeInHierarchy)
+            {
+                return default(T);
+            }
             T own = GetComponent<T>();
             if (own != null)
             {
@@ -134,13 +141,10 @@ namespace UnityEngine
             }
             foreach (Transform child in transform.children)
             {
-                if (child.gameObject.activeSelf)
+                T found = child.gameObject.GetComponentInChildren<T>(includeInactive);
+                if (found != null)
                 {
-                    T found = child.gameObject.GetComponentInChildren<T>();
-                    if (found != null)
-                    {
-                        return found;
-                    }
+                    return found;
                 }
             }
             return default(T);

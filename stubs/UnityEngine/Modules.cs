@@ -407,7 +407,8 @@ namespace UnityEngine
 
     public static class AudioSettings
     {
-        public static int outputSampleRate { get { return 48000; } }
+        // the output device's rate: set by the host
+        public static int outputSampleRate { get; set; } = 48000;
     }
 
     public enum AudioDataLoadState

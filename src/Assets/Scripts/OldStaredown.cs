@@ -49,6 +49,7 @@ public class OldStaredown : MonoBehaviour {
                         currentVrGuiObject.Activate();
                         currentVrObjectAlreadyActivated = true;
                         gazeProgress = 0f;
+                        UpdateGazeProgressVisuals();
                     }
                     
                 }

@@ -9,6 +9,10 @@ public class QuitSessionOnAnyInput : MonoBehaviour {
         }
     }
 
+    void OnDestroy() {
+        CardboardMagnetSensor.OnCardboardTrigger -= OnCardBoardTrigger;
+    }
+
     private void OnCardBoardTrigger() {
         QuitSession();
     }

@@ -9,6 +9,10 @@ public class RealignOnButtonPress : MonoBehaviour {
         }
     }
 
+    void OnDestroy() {
+        CardboardMagnetSensor.OnCardboardTrigger -= OnCardBoardTrigger;
+    }
+
     private void OnCardBoardTrigger() {
         Realign();
     }

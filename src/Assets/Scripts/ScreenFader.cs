@@ -13,6 +13,7 @@ public class ScreenFader : MonoBehaviour {
     [SerializeField] private float autoFadeTime;
 
     private Action onFadedAction;
+    private Tween fadeTween;
 
     // Use this for initialization
     void Start () {
@@ -27,13 +28,17 @@ public class ScreenFader : MonoBehaviour {
     public void FadeOut(float fadeTime, Action onFaded = null)
     {
         onFadedAction = onFaded;
-        DOTween.ToAlpha(() => Image.color, (color) => Image.color = color, 1, fadeTime).OnComplete(FireOnFaded);
+        if (fadeTween != null)
+            fadeTween.Kill(); // its OnComplete would fire the new onFaded
+        fadeTween = DOTween.ToAlpha(() => Image.color, (color) => Image.color = color, 1, fadeTime).OnComplete(FireOnFaded);
     }
 
     public void FadeIn(float fadeTime, Action onFaded = null)
     {
         onFadedAction = onFaded;
-        DOTween.ToAlpha(() => Image.color, (color) => Image.color = color, 0, fadeTime).OnComplete(FireOnFaded);
+        if (fadeTween != null)
+            fadeTween.Kill(); // its OnComplete would fire the new onFaded
+        fadeTween = DOTween.ToAlpha(() => Image.color, (color) => Image.color = color, 0, fadeTime).OnComplete(FireOnFaded);
     }
 
     public void ShowLoadingSpinner()

@@ -83,10 +83,17 @@ public class SessionListHandler : MonoBehaviour {
             if (!".mmmcore".Equals(Path.GetExtension(file)))
                 continue;
             string filename = folder + PATH_SEPARATOR + file;
-            BinaryFormatter bf = new BinaryFormatter();
-            FileStream f = File.Open(filename, FileMode.Open);
-            Session data = (Session) bf.Deserialize(f);
-            f.Close();
+            BinaryFormatter bf = new BinaryFormatter { Binder = new SessionBinder() };
+            Session data;
+            try {
+                using (FileStream f = File.Open(filename, FileMode.Open)) {
+                    data = (Session) bf.Deserialize(f);
+                }
+            }
+            catch (System.Exception e) {
+                Debug.LogError("Could not read session " + filename + ": " + e.Message);
+                continue;
+            }
 
             SessionContainer.SessionDescriptor sd = new SessionContainer.SessionDescriptor();
             sd.isStandAloneScene = false;

@@ -47,10 +47,11 @@ public class SessionManager : MonoBehaviour {
         string filename = pathbase + "/" + sessionFile;
         string directory = pathbase + "/" + Path.GetFileNameWithoutExtension(filename) + "/";
 
-        BinaryFormatter bf = new BinaryFormatter();
-        FileStream f = File.Open(filename, FileMode.Open);
-        Session data = (Session)bf.Deserialize(f);
-        f.Close();
+        BinaryFormatter bf = new BinaryFormatter { Binder = new SessionBinder() };
+        Session data;
+        using (FileStream f = File.Open(filename, FileMode.Open)) {
+            data = (Session)bf.Deserialize(f);
+        }
 
         var generalManager = FindObjectOfType<GeneralManager>();
         SessionIsLooping = data.IsLooping;
@@ -138,6 +139,11 @@ public class SessionManager : MonoBehaviour {
                         Debug.Log("unsupported file type: " + ext);
                         break;
                 }
+            }
+            if (!initialized) { //no audio could be loaded: as without an audiofile
+                sessionLength = 60000.0f; //seconds
+                SetTimerFromSessionLength();
+                initialized = true;
             }
         }
         else {

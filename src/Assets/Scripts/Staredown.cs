@@ -148,6 +148,10 @@ public class Staredown : MonoBehaviour,iSettingsDependency
                     var laserDistance = laserVector.magnitude;
                     Laser.position = Pointer.position;
                 }
+                else if (Laser.gameObject.activeInHierarchy)
+                {
+                    Laser.gameObject.SetActive(false);
+                }
             }
             else
             {

@@ -76,10 +76,11 @@ public static class TorradorFileHandler {
             if(".mmmfinal".Equals(Path.GetExtension(file))) {
                 var trueFilePath = folderpath + "/" + file;
 
-                var sdBinary = new BinaryFormatter();
-                var fileStream = File.Open(trueFilePath, FileMode.Open);
-                var finalStat =(FinalSessionDescription)sdBinary.Deserialize(fileStream);
-                fileStream.Close();
+                var sdBinary = new BinaryFormatter { Binder = new SessionBinder() };
+                FinalSessionDescription finalStat;
+                using(var fileStream = File.Open(trueFilePath, FileMode.Open)) {
+                    finalStat =(FinalSessionDescription)sdBinary.Deserialize(fileStream);
+                }
 
                 var key = Encoding.UTF32.GetBytes(finalStat.Name + "KEY_SUFFIX_PLACEHOLDER");
                 var filename = Path.GetFileNameWithoutExtension(file);

@@ -21,6 +21,11 @@ public class Sinus : MonoBehaviour
     private double phaseRight = 0.0;
     public float Intensity = 1.0f;
 
+    void Awake()
+    {
+        sampling_frequency = AudioSettings.outputSampleRate;
+    }
+
     void OnAudioFilterRead(float[] data, int channels)
     {
         double baseFrequencyLeft = BaseFrequency;
@@ -52,7 +57,9 @@ public class Sinus : MonoBehaviour
             // this is where we copy audio data to make them “available” to 
             //Unity
             data[i] = (float)(finalGain * Math.Sin(phaseLeft));            
-            data[i+1] = (float)(finalGain * Math.Sin(phaseRight));
+            if (channels > 1) {
+                data[i+1] = (float)(finalGain * Math.Sin(phaseRight));
+            }
 
             
             if (phaseLeft > 2 * Math.PI)

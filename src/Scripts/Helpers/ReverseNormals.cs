@@ -31,6 +31,10 @@ public class ReverseNormals : MonoBehaviour
 			}
 		}
 
-		GetComponent<MeshCollider>().sharedMesh = filter.mesh;
+		MeshCollider meshCollider = GetComponent<MeshCollider>();
+		if (meshCollider != null)
+		{
+			meshCollider.sharedMesh = filter.mesh;
+		}
 	}
 }
