@@ -140,13 +140,8 @@ public class SessionManager : MonoBehaviour {
                         break;
                 }
             }
-            if (!initialized) { //no audio could be loaded: as without an audiofile
-                sessionLength = 60000.0f; //seconds
-                SetTimerFromSessionLength();
-                initialized = true;
-            }
         }
-        else {
+        if (!initialized) { //no audiofile, or none that could be loaded
             sessionLength = 60000.0f; //seconds
             SetTimerFromSessionLength();
             initialized = true;
