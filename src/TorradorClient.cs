@@ -158,9 +158,9 @@ public class TorradorClient : MonoBehaviour
                             string oldFilePath = filePathToRead + version1PathSuffix;
 
                             var persistMgr = FindObjectOfType<TorradorPersistenceManager>();
-                            var defeatScriptCollection = persistMgr.GetScriptCollection();
+                            var scriptCollection = persistMgr.GetScriptCollection();
 
-                            bool wasSaved = TorradorFileHandler.WriteNewFileWithDataAndMediaFrom(defeatScriptCollection, oldFilePath, filePathToRead);
+                            bool wasSaved = TorradorFileHandler.WriteNewFileWithDataAndMediaFrom(scriptCollection, oldFilePath, filePathToRead);
 
                             if (!wasSaved)
                             {

@@ -29,7 +29,7 @@ public class SessionFileBrowseManager : MonoBehaviour
         }
     }
 
-    void UpdateStatus(string p0) {
-        OpenResultStatus.text = "Status: " + p0;
+    void UpdateStatus(string status) {
+        OpenResultStatus.text = "Status: " + status;
     }
 }

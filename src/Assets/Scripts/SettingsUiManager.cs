@@ -91,8 +91,8 @@ public class SettingsUiManager : MonoBehaviour {
         }
     }
     
-    private void LoadValueForToggle(VrUGuiToggle toggle, string pref, bool boolean) {
-        int defvalue = boolean ? 1 : 0;
+    private void LoadValueForToggle(VrUGuiToggle toggle, string pref, bool defaultOn) {
+        int defvalue = defaultOn ? 1 : 0;
         int val = PlayerPrefs.GetInt(pref, defvalue);
         toggle.IsOn = (val > 0);
     }

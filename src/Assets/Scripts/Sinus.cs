@@ -35,11 +35,11 @@ public class Sinus : MonoBehaviour
             baseFrequencyRight = BaseFrequency + (BinauralFrequency / 2);
         }
         
-        double gain1 = gain * Intensity;
-        if (gain1 > 1) {
-            gain1 = 1;
+        double clampedGain = gain * Intensity;
+        if (clampedGain > 1) {
+            clampedGain = 1;
         }
-        double finalGain = gain1;
+        double finalGain = clampedGain;
         
         incrementLeft = baseFrequencyLeft * 2 * Math.PI / sampling_frequency;
         incrementRight = baseFrequencyRight * 2 * Math.PI / sampling_frequency;
@@ -51,7 +51,7 @@ public class Sinus : MonoBehaviour
             phaseIso += incrementIso;
 
             if (useIsochronics) {
-                finalGain = gain1*(Math.Sin(phaseIso));
+                finalGain = clampedGain*(Math.Sin(phaseIso));
             }
             
             // this is where we copy audio data to make them “available” to 

@@ -81,7 +81,7 @@ public class TorradorSceneManager : MonoBehaviour
 		}
 	}
 
-	private void SceneManagerOnSceneUnloaded(Scene arg0)
+	private void SceneManagerOnSceneUnloaded(Scene scene)
 	{
 		LoadNextScene();
 	}
@@ -118,7 +118,7 @@ public class TorradorSceneManager : MonoBehaviour
 		return newSceneObjects;
 	}
 
-	private void SceneManagerOnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+	private void SceneManagerOnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
 		if (!sceneProgression)
 		{

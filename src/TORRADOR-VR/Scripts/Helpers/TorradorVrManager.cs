@@ -513,8 +513,8 @@ public class TorradorVrManager : MonoBehaviour
 	public void UpdateGazeOrigin()
 	{
 		Debug.Log("UpdateGazeOrigin...");
-		Staredown dropdownPointer = FindObjectOfType<Staredown>();
-		if (dropdownPointer == null)
+		Staredown gazePointer = FindObjectOfType<Staredown>();
+		if (gazePointer == null)
 		{
 			return;
 		}
@@ -523,20 +523,20 @@ public class TorradorVrManager : MonoBehaviour
 		{
 			if (_vrPlatform != VrPlatform.NONE)
 			{
-				dropdownPointer.SetNewParent(Camera.main.transform, false);
+				gazePointer.SetNewParent(Camera.main.transform, false);
 			}
 			else
 			{
-				dropdownPointer.SetNewParent(null, false);
+				gazePointer.SetNewParent(null, false);
 			}
 		}
 		else if (usingLeftController && !usingRightController)
 		{
-			dropdownPointer.SetNewParent(LeftRemote.transform, true);
+			gazePointer.SetNewParent(LeftRemote.transform, true);
 		}
 		else if (usingRightController)
 		{
-			dropdownPointer.SetNewParent(RightRemote.transform, true);
+			gazePointer.SetNewParent(RightRemote.transform, true);
 		}
 	}
 
