@@ -68,8 +68,7 @@ public class MenuManager : MonoBehaviour
             CardboardMagnetSensor.OnCardboardTrigger += OnCardBoardTrigger;
         }
 
-        int temp = 0;
-        int valFromPref = PlayerPrefs.GetInt(SettingsUiManager.lockSpiralToHeadPrefString, temp);
+        int valFromPref = PlayerPrefs.GetInt(SettingsUiManager.lockSpiralToHeadPrefString, 0);
         LockSpiralToHeadToggle.IsOn = valFromPref > 0;
 
         OnMenuClosed();

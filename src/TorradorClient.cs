@@ -66,11 +66,7 @@ public class TorradorClient : MonoBehaviour
         }
         else
         {
-            string displayTransmissionStatus = transmissionStatusText;
-            string displayNetworkStatus = networkStatusText;
-            string totalMessage = displayTransmissionStatus + "\n" + displayNetworkStatus;
-
-            StatusText.text = totalMessage;
+            StatusText.text = transmissionStatusText + "\n" + networkStatusText;
         }
     }
 
@@ -118,8 +114,7 @@ public class TorradorClient : MonoBehaviour
                 }
                 break;
             case NetworkState.TryingToDownload:
-                var tmp = fileTransferServer.GetCurrentFile();
-                if ("TransmittableSession.torrador".Equals(tmp))
+                if ("TransmittableSession.torrador".Equals(fileTransferServer.GetCurrentFile()))
                 {
                     currentState = NetworkState.Downloading;
                 }

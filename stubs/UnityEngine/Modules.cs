@@ -237,17 +237,8 @@ namespace UnityEngine
     {
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public StereoTargetEyeMask stereoTargetEye = StereoTargetEyeMask.Both;
-        public float fieldOfView = 60;
 
         public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera"); } }
-
-        public Ray ScreenPointToRay(Vector3 pos)
-        {
-            float tan = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
-            float x = (pos.x / Screen.width * 2 - 1) * tan * Screen.width / Screen.height;
-            float y = (pos.y / Screen.height * 2 - 1) * tan;
-            return new Ray(transform.position, transform.TransformDirection(new Vector3(x, y, 1)));
-        }
     }
 
     public class Collider : Component

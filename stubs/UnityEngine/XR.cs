@@ -10,11 +10,6 @@ namespace UnityEngine.XR
         LeftEye, RightEye, CenterEye, Head, LeftHand, RightHand, GameController, TrackingReference, HardwareTracker
     }
 
-    public enum TrackingSpaceType
-    {
-        Stationary, RoomScale
-    }
-
     public struct XRNodeState
     {
         Vector3 positionValue;
@@ -33,7 +28,6 @@ namespace UnityEngine.XR
         public static bool isDeviceActive { get { return enabled && XRDevice.isPresent; } }
         public static string loadedDeviceName { get; set; } = "";
         public static string[] supportedDevices { get; set; } = new string[0];
-        public static float renderViewportScale { get; set; } = 1;
 
         public static void LoadDeviceByName(string deviceName)
         {
@@ -46,7 +40,6 @@ namespace UnityEngine.XR
         public static bool isPresent { get; set; }
         public static string model { get; set; } = "";
         public static float refreshRate { get; set; }
-        public static TrackingSpaceType GetTrackingSpaceType() { return TrackingSpaceType.Stationary; }
     }
 
     public static class InputTracking

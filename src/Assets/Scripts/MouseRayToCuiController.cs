@@ -6,7 +6,6 @@ public class MouseRayToCuiController : MonoBehaviour {
     // Update is called once per frame
     void Update ()
     {
-        Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
         var results = CuiRaycaster.GetObjectsUnderScreenPos(Input.mousePosition);
 
         if (Input.GetButtonDown("Fire1"))

@@ -142,7 +142,6 @@ public class PictureSubliminalManager : MonoBehaviour {
 
     private void ShowNextSublim()
     {
-        var randomIndex = UnityEngine.Random.Range(0,textures.Count - 1);
         SublimPics[currentSublimIndex].transform.localPosition = NewRandomSubliminalPosition();
         SublimPics[currentSublimIndex].minScale = minScale;
         SublimPics[currentSublimIndex].maxScale = maxScale;

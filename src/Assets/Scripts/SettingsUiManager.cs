@@ -83,10 +83,10 @@ public class SettingsUiManager : MonoBehaviour {
     }
 
     private void SendSettingsEventToClass<T>() where T : UnityEngine.Object {
-        T[] objs = GameObject.FindObjectsOfType<T>() as T[];
+        T[] objs = GameObject.FindObjectsOfType<T>();
 
         foreach (T obj in objs) {
-            iSettingsDependency dep = (iSettingsDependency)(object)obj;
+            iSettingsDependency dep = (iSettingsDependency)obj;
             dep.ReloadPlayerSettings();
         }
     }

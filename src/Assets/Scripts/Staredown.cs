@@ -144,8 +144,6 @@ public class Staredown : MonoBehaviour,iSettingsDependency
                     {
                         Laser.gameObject.SetActive(true);
                     }
-                    var laserVector = Pointer.position - this.transform.position;
-                    var laserDistance = laserVector.magnitude;
                     Laser.position = Pointer.position;
                 }
                 else if (Laser.gameObject.activeInHierarchy)
@@ -173,10 +171,9 @@ public class Staredown : MonoBehaviour,iSettingsDependency
             }
         }
 
-        iVrGui vrGuiObject = lFoundVrGuiObject;
-        if (vrGuiObject != null)
+        if (lFoundVrGuiObject != null)
         {
-            if (vrGuiObject == currentVrGuiObject)
+            if (lFoundVrGuiObject == currentVrGuiObject)
             {
                 if (UseGazing && currentVrGuiObject.IsGazeActivatable() && !currentVrObjectAlreadyActivated)
                 {
@@ -202,7 +199,7 @@ public class Staredown : MonoBehaviour,iSettingsDependency
                     clearCurrentGuiObject();
                 }
                 lastSelectionThroughCursorNavigation = false;
-                currentVrGuiObject = vrGuiObject;
+                currentVrGuiObject = lFoundVrGuiObject;
                 currentVrGuiObject.OnGazeEnter();
 
                 if (UseGazing && currentVrGuiObject.IsGazeActivatable())
@@ -493,8 +490,7 @@ public class Staredown : MonoBehaviour,iSettingsDependency
 
     private bool GetClickInput()
     {
-        var input = _vrManager.GetInput(TorradorVrManager.UnifiedInput.FIRE);
-        return input;
+        return _vrManager.GetInput(TorradorVrManager.UnifiedInput.FIRE);
     }
 
     private void clearCurrentGuiObject()

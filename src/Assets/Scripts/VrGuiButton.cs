@@ -69,7 +69,6 @@ public class VrGuiButton : MonoBehaviour, iVrGui
     private void ShowVisualForState(ButtonState state)
     {
         Renderer ren = GetComponent<Renderer>();
-        Material mat = ren.material;
 
         switch (state)
         {

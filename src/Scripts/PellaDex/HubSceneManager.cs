@@ -42,12 +42,11 @@ public class HubSceneManager : MonoBehaviour
     {
         screenFader.ShowLoadingSpinner();
 
-        string sceneName = "LoadSession";
         IDictionary<string, object> parameters = new Dictionary<string, object>
             {
                 { "scene", scene }
             };
-        TrackingManager.TrackEvent(sceneName, parameters);
+        TrackingManager.TrackEvent("LoadSession", parameters);
 
         TorradorSceneManager.GetInstance().TransitionTo(scene);
     }

@@ -319,14 +319,6 @@ public class TorradorVrManager : MonoBehaviour
 
 	private void UpdateTrackingInfo()
 	{
-		string loadedDeviceName = XRDevice.model;
-		TrackingSpaceType trackingSpaceType = XRDevice.GetTrackingSpaceType();
-		Vector3 posOffset = Vector3.zero;
-		Quaternion rotOffset = Quaternion.identity;
-		Vector3 scale = Vector3.one;
-		Quaternion rotCorrection = Quaternion.identity;
-		float currentViewportScale = XRSettings.renderViewportScale;
-
 		List<XRNodeState> nodeStates = new List<XRNodeState>();
 		InputTracking.GetNodeStates(nodeStates);
 		rightHandMoved = leftHandMoved = false;
