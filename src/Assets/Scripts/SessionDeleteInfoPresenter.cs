@@ -35,7 +35,7 @@ public class SessionDeleteInfoPresenter : MonoBehaviour {
     public void OnDeleteButton()
     {
         OnDeleteStart.Invoke();
-        string folderpath = Application.persistentDataPath + "/.v1Sessions";
+        string folderpath = Application.persistentDataPath + "/" + SessionListHandler.version1PathSuffix;
         if(!Directory.Exists(folderpath))
             return;
         string completeFilename = folderpath + "/" + filename;
