@@ -1,4 +1,4 @@
-// Job 1 (start and scene flow), job 2 (hub menus) and job 5 (play a built-in or a custom session).
+// The start and scene flow, the hub menus, and playing a built-in or a custom session.
 using System.IO;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 15 (settings), 17 (pointer and VR GUI), 18 (VR platform), 20 (scene helpers) and 21 (analytics).
+// Settings, the pointer and VR GUI, the VR platform, scene helpers and analytics.
 using System;
 using System.Collections.Generic;
 using System.Linq;

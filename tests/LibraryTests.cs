@@ -1,4 +1,4 @@
-// Jobs 3 (library list), 4 (session details), 12 (delete), 13 (import from a file) and 14 (receive over the network).
+// The library list, session details, delete, import from a file and receive over the network.
 using System;
 using System.IO;
 using System.IO.Compression;

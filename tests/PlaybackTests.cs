@@ -1,5 +1,5 @@
-// Jobs 6 (session playback), 7 (hypno script), 8 (text subliminals), 9 (picture subliminals), 10 (spirals and
-// fader), 11 (brain sync), 16 (in-session menu) and 19 (quitting and shortcuts), from the hub's Play button.
+// Session playback, the hypno script, text and picture subliminals, spirals and fader, brain sync, the in-session
+// menu, and quitting and shortcuts, from the hub's Play button.
 using System;
 using System.IO;
 using System.Linq;
