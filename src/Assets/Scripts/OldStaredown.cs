@@ -16,7 +16,7 @@ public class OldStaredown : MonoBehaviour {
     void Start() {
         gazeProgressRenderer = Pointer.GetChild(0).GetComponent<Renderer>();
         if(gazeProgressRenderer == null) {
-            Debug.LogError("no GazeProgressRenderer DirectoryNotFoundException!!");
+            Debug.LogError("no GazeProgressRenderer found!!");
         }
     }
 
